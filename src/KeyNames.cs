@@ -51,6 +51,9 @@ static class KeyNames
             case 45: return "Insert";
             case 46: return "Delete";
             case 91: case 92: return "Win";
+            case 160: case 161: return "Shift";
+            case 162: case 163: return "Ctrl";
+            case 164: case 165: return "Alt";
             case 93: return "Menu";
             case 144: return "Num Lock";
             case 145: return "Scroll Lock";

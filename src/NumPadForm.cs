@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+
+// The keyboard window: the current keyboard's keys on a grid that fills it.
+internal sealed class NumPadForm : Form {
+    [DllImport("user32.dll")] static extern uint SendInput(uint n, INPUT[] inputs, int size);
+    // The two pads make the keyboard member as large as MOUSEINPUT, the union's largest.
+    [StructLayout(LayoutKind.Sequential)] struct KEYBDINPUT { public ushort Vk, Scan; public uint Flags, Time; public IntPtr Extra; public uint Pad1, Pad2; }
+    [StructLayout(LayoutKind.Sequential)] struct INPUT { public uint Type; public KEYBDINPUT Ki; }
+    const uint KEYUP = 2, UNICODE = 4;
+
+    const int U = 46;   // a key's side in unscaled units, at 100 %
+    static readonly ushort[] ModVks = { VK.LSHIFT, VK.LCONTROL, VK.LMENU, VK.LWIN };   // in the order of the Mods bits
+
+    Settings cfg;
+    KeyboardDef kb;
+    readonly List<NoFocusButton> keys = new List<NoFocusButton>();
+    readonly ToolTip tips = new ToolTip();
+    readonly int dpi;
+    int latched;        // Mods held for the next key
+    bool restoring;     // while the saved window is being put back, it is not saved again
+    SettingsForm settingsForm;
+    CustomForm customForm;
+
+    public bool OpenSettingsOnStart { get; set; }
+    public Settings Config { get { return cfg; } }
+    public string LayoutId { get { return kb.Id; } }
+    public int CurrentScale { get { return State.Scale; } }
+
+    public NumPadForm(bool tray, EventWaitHandle show, Settings cfg, string layout) {
+        this.cfg = cfg;
+        Localizer.Lang = cfg.Lang;
+        Text = "NumPad"; Icon = App.LoadIcon(new Size(32, 32));
+        FormBorderStyle = FormBorderStyle.SizableToolWindow; MaximizeBox = MinimizeBox = false;
+        StartPosition = FormStartPosition.Manual; AutoScaleMode = AutoScaleMode.None;
+        TopMost = cfg.TopMost; Opacity = cfg.Opacity / 100.0;
+        using (Graphics g = CreateGraphics()) dpi = (int)Math.Round(g.DpiX);
+        ShowKeyboard(cfg.Layout);
+    }
+
+    // Clicks on the keys must leave the focus in the window being typed into.
+    protected override bool ShowWithoutActivation { get { return true; } }
+    protected override CreateParams CreateParams {
+        get { CreateParams p = base.CreateParams; p.ExStyle |= 0x08000000; return p; }   // WS_EX_NOACTIVATE
+    }
+
+    // This keyboard's saved window, made on first use.
+    LayoutState State {
+        get {
+            LayoutState s;
+            if (!cfg.Layouts.TryGetValue(kb.Id, out s)) cfg.Layouts[kb.Id] = s = new LayoutState { Scale = 100 };
+            return s;
+        }
+    }
+
+    float Units() {
+        float max = 0;
+        foreach (KeyDef[] row in kb.Rows) { float w = 0; foreach (KeyDef k in row) w += k.Width; max = Math.Max(max, w); }
+        return max;
+    }
+    int ExtraRows() { return 0; }
+    bool Bar() { return false; }
+    int TotalRows() { return kb.Rows.Length + ExtraRows() + (Bar() ? 1 : 0); }
+
+    void ShowKeyboard(string id) {
+        foreach (NoFocusButton b in keys) { Controls.Remove(b); b.Dispose(); }
+        keys.Clear();
+        kb = Keyboards.Find(id);
+        cfg.Layout = id;
+        foreach (KeyDef[] row in kb.Rows)
+            foreach (KeyDef k in row) {
+                NoFocusButton b = new NoFocusButton { Tag = k };
+                b.Click += delegate { Press(k, b); };
+                keys.Add(b); Controls.Add(b);
+            }
+        RestoreWindow();
+        LayoutKeys();
+        RefreshKeys();
+    }
+
+    // Each keyboard comes back where and as large as it was left, its keys as large at another DPI.
+    void RestoreWindow() {
+        LayoutState s = State;
+        restoring = true;
+        if (s.Width <= 0 || s.Height <= 0 || s.Dpi <= 0) {
+            ClientSize = SizeAt(s.Scale);
+            Rectangle wa = Screen.PrimaryScreen.WorkingArea;
+            Location = new Point(wa.Left + (wa.Width - Width) / 2, wa.Bottom - Height);
+        } else {
+            float f = dpi / (float)s.Dpi;
+            int rowH = s.Height / (kb.Rows.Length + s.ExtraRows + (s.Bar ? 1 : 0));
+            ClientSize = new Size((int)(s.Width * f), (int)(rowH * f) * TotalRows());
+            Location = new Point(s.Left, s.Top);
+        }
+        restoring = false;
+        Remember();
+    }
+
+    Size SizeAt(int pct) {
+        float f = pct / 100f * dpi / 96f;
+        return new Size((int)(Units() * U * f), (int)(U * f) * TotalRows());
+    }
+
+    void Remember() {
+        if (restoring || kb == null || WindowState != FormWindowState.Normal) return;
+        LayoutState s = State;
+        s.Left = Left; s.Top = Top; s.Width = ClientSize.Width; s.Height = ClientSize.Height;
+        s.Dpi = dpi; s.ExtraRows = ExtraRows(); s.Bar = Bar();
+    }
+
+    protected override void OnMove(EventArgs e) { base.OnMove(e); Remember(); }
+    protected override void OnResize(EventArgs e) { base.OnResize(e); LayoutKeys(); Remember(); }
+    protected override void OnResizeEnd(EventArgs e) { base.OnResizeEnd(e); cfg.Save(); }
+
+    // The grid fills the window; the captions grow with the keys.
+    void LayoutKeys() {
+        if (kb == null || ClientSize.Height <= 0) return;
+        float rowH = ClientSize.Height / (float)TotalRows(), unit = ClientSize.Width / Units();
+        Font = App.UiFont(9, rowH / U);
+        float y = rowH * (TotalRows() - kb.Rows.Length);
+        int i = 0;
+        foreach (KeyDef[] row in kb.Rows) {
+            float x = 0;
+            foreach (KeyDef k in row) {
+                keys[i++].Bounds = Rectangle.FromLTRB((int)x, (int)y, (int)(x + k.Width * unit), (int)(y + rowH));
+                x += k.Width * unit;
+            }
+            y += rowH;
+        }
+    }
+
+    static int ModFlag(ushort vk) { return 1 << Array.IndexOf(ModVks, vk); }
+    IntPtr QwertyLayout() { return cfg.QwertyLang == "en" ? KeyLayouts.En : KeyLayouts.Bg; }
+
+    // Captions and the pressed look follow Shift, Caps Lock, the typing language and the interface language.
+    void RefreshKeys() {
+        bool shift = (latched & Mods.Shift) != 0, caps = KeyLayouts.CapsOn;
+        IntPtr hkl = QwertyLayout();
+        foreach (NoFocusButton b in keys) {
+            KeyDef k = (KeyDef)b.Tag;
+            switch (k.Kind) {
+                case KeyKind.Text: b.Text = k.Text; break;
+                case KeyKind.Char: b.Text = KeyLayouts.CharFor(k.Vk, shift, caps, hkl) ?? ""; break;
+                case KeyKind.Lang: b.Text = cfg.QwertyLang == "en" ? "EN" : "БГ"; break;
+                case KeyKind.Special:
+                    b.Text = k.Text == "settings" ? "⚙" : "☰";
+                    tips.SetToolTip(b, Localizer.Translate(k.Text == "settings" ? "settingsTip" : "layoutTip"));
+                    break;
+                default: b.Text = k.Caption != null ? Localizer.Translate(k.Caption) : KeyNames.Combo(k.Vk, k.Mods); break;
+            }
+            bool on = (k.Kind == KeyKind.Mod && (latched & ModFlag(k.Vk)) != 0) || (k.Kind == KeyKind.Caps && caps);
+            if (on) b.BackColor = SystemColors.Highlight; else { b.ResetBackColor(); b.UseVisualStyleBackColor = true; }
+        }
+    }
+
+    void Press(KeyDef k, Control b) {
+        switch (k.Kind) {
+            case KeyKind.Mod: latched ^= ModFlag(k.Vk); break;
+            case KeyKind.Caps: SendKey(VK.CAPITAL, 0); break;
+            case KeyKind.Lang: cfg.QwertyLang = cfg.QwertyLang == "en" ? "bg" : "en"; cfg.Save(); break;
+            case KeyKind.Special:
+                if (k.Text == "settings") OpenSettings(); else LayoutMenu().Show(b, new Point(0, b.Height));
+                break;
+            case KeyKind.Text: SendText(k.Text); latched = 0; break;
+            case KeyKind.Char: TypeChar(k.Vk); latched = 0; break;
+            default: SendKey(k.Vk, k.Mods | latched); latched = 0; break;
+        }
+        RefreshKeys();
+    }
+
+    // The layout's character; with Ctrl, Alt or Win latched, the US key and shift that type it,
+    // so that shortcuts such as Ctrl+C work in any language.
+    void TypeChar(ushort usVk) {
+        bool shift = (latched & Mods.Shift) != 0;
+        if ((latched & (Mods.Ctrl | Mods.Alt | Mods.Win)) == 0) {
+            SendText(KeyLayouts.CharFor(usVk, shift, KeyLayouts.CapsOn, QwertyLayout()));
+            return;
+        }
+        string us = KeyLayouts.CharFor(usVk, shift, false, KeyLayouts.En);
+        ushort vk = usVk; int sh = shift ? 1 : 0;
+        if (us != null) KeyLayouts.VkFor(us[0], out vk, out sh);
+        SendKey(vk, (latched & ~Mods.Shift) | (sh != 0 ? Mods.Shift : 0));
+    }
+
+    static INPUT Input(ushort vk, ushort scan, uint flags) {
+        INPUT i = new INPUT { Type = 1 };   // INPUT_KEYBOARD
+        i.Ki.Vk = vk; i.Ki.Scan = scan; i.Ki.Flags = flags;
+        return i;
+    }
+
+    static void Send(List<INPUT> l) {
+        try { SendInput((uint)l.Count, l.ToArray(), Marshal.SizeOf(typeof(INPUT))); } catch {}
+    }
+
+    // A key press with its modifiers held around it.
+    static void SendKey(ushort vk, int mods) {
+        List<INPUT> l = new List<INPUT>();
+        for (int i = 0; i < ModVks.Length; i++) if ((mods & (1 << i)) != 0) l.Add(Input(ModVks[i], 0, 0));
+        l.Add(Input(vk, 0, 0)); l.Add(Input(vk, 0, KEYUP));
+        for (int i = ModVks.Length - 1; i >= 0; i--) if ((mods & (1 << i)) != 0) l.Add(Input(ModVks[i], 0, KEYUP));
+        Send(l);
+    }
+
+    static void SendText(string s) {
+        if (string.IsNullOrEmpty(s)) return;
+        List<INPUT> l = new List<INPUT>();
+        foreach (char c in s) { l.Add(Input(0, c, UNICODE)); l.Add(Input(0, c, UNICODE | KEYUP)); }
+        Send(l);
+    }
+
+    ContextMenuStrip LayoutMenu() {
+        ContextMenuStrip m = new ContextMenuStrip();
+        foreach (string id in Keyboards.Order) {
+            string pick = id;
+            ToolStripMenuItem it = new ToolStripMenuItem(Localizer.Translate("lay." + id)) { Checked = id == kb.Id };
+            it.Click += delegate { UiSetKeyboard(pick); };
+            m.Items.Add(it);
+        }
+        return m;
+    }
+
+    float DialogScale() { return dpi / 96f; }
+
+    public void OpenSettings() {
+        if (settingsForm == null || settingsForm.IsDisposed) settingsForm = new SettingsForm(this, DialogScale());
+        settingsForm.Show(); settingsForm.Activate();
+    }
+
+    public void OpenCustom() {
+        if (customForm == null || customForm.IsDisposed) customForm = new CustomForm(this, DialogScale());
+        customForm.Show(); customForm.Activate();
+    }
+
+    public void UiSetKeyboard(string id) {
+        if (Keyboards.Find(id) == null) return;
+        ShowKeyboard(id);
+        cfg.Save();
+    }
+
+    public void UiSetScale(int pct) {
+        State.Scale = pct;
+        ClientSize = SizeAt(pct);
+        cfg.Save();
+    }
+
+    public void UiSetOpacity(int pct) { cfg.Opacity = pct; Opacity = pct / 100.0; cfg.Save(); }
+    public void UiSetTopMost(bool on) { cfg.TopMost = on; TopMost = on; cfg.Save(); }
+
+    public void UiSetLanguage(string lang) {
+        cfg.Lang = Localizer.Lang = lang;
+        RefreshKeys();
+        cfg.Save();
+    }
+
+    // Settings back to their defaults, but the custom buttons and the one-time flags stay;
+    // every keyboard's saved window goes.
+    public void UiResetDefaults() {
+        cfg = new Settings { Custom = cfg.Custom, TipShown = cfg.TipShown, DefaultsVer = cfg.DefaultsVer };
+        Localizer.Lang = cfg.Lang;
+        TopMost = cfg.TopMost; Opacity = cfg.Opacity / 100.0;
+        ShowKeyboard(cfg.Layout);
+        cfg.Save();
+    }
+
+    public void UiSetPredict(bool on) { cfg.Predict = on; cfg.Save(); }
+    public void UiSetLearn(bool on) { cfg.Learn = on; cfg.Save(); }
+    public void UiForget() { }
+    public void UiSetShowCustom(bool on) { cfg.ShowCustom = on; cfg.Save(); }
+    public void UiCustomChanged() { }
+
+    // Closing only hides the keyboard; the program goes on.
+    protected override void OnFormClosing(FormClosingEventArgs e) {
+        base.OnFormClosing(e);
+        if (e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; Hide(); cfg.Save(); }
+    }
+
+    protected override void OnFormClosed(FormClosedEventArgs e) { cfg.Save(); base.OnFormClosed(e); }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+// The tests share the process's environment and the stand-in's key state, so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts with empty settings and install folders, and reads what the user32 stand-in was sent.
+public abstract class ProgramTest : IDisposable {
+    protected readonly string Home = Path.Combine(Path.GetTempPath(), "numpad-test-" + Guid.NewGuid().ToString("N"));
+
+    protected ProgramTest() {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, "data"));
+        Environment.SetEnvironmentVariable("USER32_LOG", Path.Combine(Home, "user32.log"));
+        Directory.CreateDirectory(Home);
+        Localizer.Lang = "en";
+        Predictor.Forget();
+    }
+
+    public void Dispose() {
+        foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
+        try { Directory.Delete(Home, true); } catch {}
+    }
+
+    // The keyboard window as Program.Main makes it.
+    internal static NumPadForm Start(bool tray = false, string layout = null) {
+        return new NumPadForm(tray, new EventWaitHandle(false, EventResetMode.AutoReset), Settings.Load(), layout);
+    }
+
+    // The key events sent since the last call.
+    protected string Sent() {
+        string path = Environment.GetEnvironmentVariable("USER32_LOG");
+        if (!File.Exists(path)) return "";
+        string s = File.ReadAllText(path);
+        File.Delete(path);
+        return s;
+    }
+    protected static string Down(int vk) { return string.Format("SendInput key 0x{0:X2} down\n", vk); }
+    protected static string Up(int vk) { return string.Format("SendInput key 0x{0:X2} up\n", vk); }
+    protected static string Press(int vk) { return Down(vk) + Up(vk); }
+    protected static string Chars(string s) {
+        return string.Concat(s.Select(c => string.Format("SendInput char '{0}' down\nSendInput char '{0}' up\n", c)));
+    }
+
+    internal static NoFocusButton Key(Control form, Func<KeyDef, bool> which) {
+        return form.Controls.OfType<NoFocusButton>().First(b => b.Tag is KeyDef && which((KeyDef)b.Tag));
+    }
+    internal static NoFocusButton Key(Control form, string caption) {
+        return form.Controls.OfType<NoFocusButton>().First(b => b.Text == caption);
+    }
+    internal static T Open<T>() where T : Form { return Application.OpenForms.OfType<T>().Single(); }
+
+    // A click as the mouse gives it: the keys are not selectable, so PerformClick would not click them.
+    protected static void Click(Control c) {
+        typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+    }
+
+    // Answers the next modal window (a message box) with r.
+    protected static void Answer(DialogResult r) {
+        var t = new System.Windows.Forms.Timer { Interval = 50 };
+        t.Tick += delegate {
+            Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+            if (box == null) return;
+            t.Stop(); t.Dispose();
+            box.DialogResult = r;
+        };
+        t.Start();
+    }
+}
