@@ -14,11 +14,14 @@ internal sealed class NumPadForm : Form {
     const uint KEYUP = 2, UNICODE = 4;
 
     const int U = 46;   // a key's side in unscaled units, at 100 %
+    const int Suggestions = 5;
     static readonly ushort[] ModVks = { VK.LSHIFT, VK.LCONTROL, VK.LMENU, VK.LWIN };   // in the order of the Mods bits
 
     Settings cfg;
     KeyboardDef kb;
     readonly List<NoFocusButton> keys = new List<NoFocusButton>();
+    readonly List<NoFocusButton> bar = new List<NoFocusButton>();   // the prediction bar
+    string word = "", prev;   // the word being typed, and the one before it, as this keyboard typed them
     readonly ToolTip tips = new ToolTip();
     readonly int dpi;
     int latched;        // Mods held for the next key
@@ -39,6 +42,14 @@ internal sealed class NumPadForm : Form {
         StartPosition = FormStartPosition.Manual; AutoScaleMode = AutoScaleMode.None;
         TopMost = cfg.TopMost; Opacity = cfg.Opacity / 100.0;
         using (Graphics g = CreateGraphics()) dpi = (int)Math.Round(g.DpiX);
+        for (int i = 0; i < Suggestions; i++) {
+            NoFocusButton b = new NoFocusButton();
+            b.Click += delegate { Pick(b.Text); };
+            bar.Add(b); Controls.Add(b);
+        }
+        System.Windows.Forms.Timer save = new System.Windows.Forms.Timer { Interval = 60000 };
+        save.Tick += delegate { Predictor.Save(); };
+        save.Start();
         ShowKeyboard(cfg.Layout);
     }
 
@@ -63,7 +74,7 @@ internal sealed class NumPadForm : Form {
         return max;
     }
     int ExtraRows() { return 0; }
-    bool Bar() { return false; }
+    bool Bar() { return kb.Id == "qwerty" && cfg.Predict; }
     int TotalRows() { return kb.Rows.Length + ExtraRows() + (Bar() ? 1 : 0); }
 
     void ShowKeyboard(string id) {
@@ -71,6 +82,8 @@ internal sealed class NumPadForm : Form {
         keys.Clear();
         kb = Keyboards.Find(id);
         cfg.Layout = id;
+        word = ""; prev = null;
+        if (Bar()) Predictor.Preload(cfg.QwertyLang);
         foreach (KeyDef[] row in kb.Rows)
             foreach (KeyDef k in row) {
                 NoFocusButton b = new NoFocusButton { Tag = k };
@@ -80,6 +93,7 @@ internal sealed class NumPadForm : Form {
         RestoreWindow();
         LayoutKeys();
         RefreshKeys();
+        UpdateBar();
     }
 
     // Each keyboard comes back where and as large as it was left, its keys as large at another DPI.
@@ -121,7 +135,12 @@ internal sealed class NumPadForm : Form {
         if (kb == null || ClientSize.Height <= 0) return;
         float rowH = ClientSize.Height / (float)TotalRows(), unit = ClientSize.Width / Units();
         Font = App.UiFont(9, rowH / U);
-        float y = rowH * (TotalRows() - kb.Rows.Length);
+        float y = rowH * ExtraRows();
+        for (int j = 0; j < bar.Count; j++) {
+            bar[j].Visible = Bar();
+            bar[j].Bounds = Rectangle.FromLTRB(ClientSize.Width * j / bar.Count, (int)y, ClientSize.Width * (j + 1) / bar.Count, (int)(y + rowH));
+        }
+        if (Bar()) y += rowH;
         int i = 0;
         foreach (KeyDef[] row in kb.Rows) {
             float x = 0;
@@ -161,29 +180,82 @@ internal sealed class NumPadForm : Form {
         switch (k.Kind) {
             case KeyKind.Mod: latched ^= ModFlag(k.Vk); break;
             case KeyKind.Caps: SendKey(VK.CAPITAL, 0); break;
-            case KeyKind.Lang: cfg.QwertyLang = cfg.QwertyLang == "en" ? "bg" : "en"; cfg.Save(); break;
+            case KeyKind.Lang:
+                cfg.QwertyLang = cfg.QwertyLang == "en" ? "bg" : "en"; cfg.Save();
+                if (Bar()) Predictor.Preload(cfg.QwertyLang);
+                Follow(0, null);
+                break;
             case KeyKind.Special:
                 if (k.Text == "settings") OpenSettings(); else LayoutMenu().Show(b, new Point(0, b.Height));
                 break;
-            case KeyKind.Text: SendText(k.Text); latched = 0; break;
-            case KeyKind.Char: TypeChar(k.Vk); latched = 0; break;
-            default: SendKey(k.Vk, k.Mods | latched); latched = 0; break;
+            case KeyKind.Text: SendText(k.Text); latched = 0; Follow(0, null); break;
+            case KeyKind.Char: Follow(0, TypeChar(k.Vk)); latched = 0; break;
+            default:
+                int mods = k.Mods | latched;
+                SendKey(k.Vk, mods); latched = 0;
+                Follow(mods == 0 ? k.Vk : (ushort)0, null);
+                break;
         }
         RefreshKeys();
     }
 
     // The layout's character; with Ctrl, Alt or Win latched, the US key and shift that type it,
-    // so that shortcuts such as Ctrl+C work in any language.
-    void TypeChar(ushort usVk) {
+    // so that shortcuts such as Ctrl+C work in any language. Returns the character typed, if any.
+    string TypeChar(ushort usVk) {
         bool shift = (latched & Mods.Shift) != 0;
         if ((latched & (Mods.Ctrl | Mods.Alt | Mods.Win)) == 0) {
-            SendText(KeyLayouts.CharFor(usVk, shift, KeyLayouts.CapsOn, QwertyLayout()));
-            return;
+            string c = KeyLayouts.CharFor(usVk, shift, KeyLayouts.CapsOn, QwertyLayout());
+            SendText(c);
+            return c;
         }
         string us = KeyLayouts.CharFor(usVk, shift, false, KeyLayouts.En);
         ushort vk = usVk; int sh = shift ? 1 : 0;
         if (us != null) KeyLayouts.VkFor(us[0], out vk, out sh);
         SendKey(vk, (latched & ~Mods.Shift) | (sh != 0 ? Mods.Shift : 0));
+        return null;
+    }
+
+    // The keyboard knows only what it typed itself: letters extend the word, Backspace shortens
+    // it, Space, Enter and punctuation end it, and anything else forgets it.
+    void Follow(ushort vk, string typed) {
+        if (!Bar()) return;
+        char c = typed != null && typed.Length == 1 ? typed[0] : '\0';
+        if (Predictor.IsWordChar(c)) word += c;
+        else if (vk == VK.BACK && word.Length > 0) word = word.Substring(0, word.Length - 1);
+        else if (vk == VK.SPACE || vk == VK.RETURN || char.IsPunctuation(c)) EndWord(word);
+        else { word = ""; prev = null; }
+        UpdateBar();
+    }
+
+    // A finished word is learned, and the next one is predicted from it.
+    void EndWord(string w) {
+        if (w.Length > 0) {
+            if (cfg.Learn && !Predictor.FocusIsPassword()) Predictor.Learn(cfg.QwertyLang, prev, w);
+            prev = w;
+        }
+        word = "";
+    }
+
+    void UpdateBar() {
+        if (!Bar()) return;
+        List<string> s = Predictor.FocusIsPassword() ? new List<string>() : Predictor.Suggest(cfg.QwertyLang, word, prev, bar.Count);
+        for (int i = 0; i < bar.Count; i++) { bar[i].Text = i < s.Count ? s[i] : ""; bar[i].Enabled = i < s.Count; }
+    }
+
+    // A suggestion replaces the typed part of the word, shaped to its case, and ends the word.
+    void Pick(string suggestion) {
+        foreach (char c in word) SendKey(VK.BACK, 0);
+        string w = Predictor.MatchCase(suggestion, word, cfg.QwertyLang);
+        SendText(w + " ");
+        EndWord(w);
+        UpdateBar();
+    }
+
+    // Shows or hides a row by growing or shrinking the window, so the keys keep their size.
+    void Regrow(int rowsBefore) {
+        ClientSize = new Size(ClientSize.Width, ClientSize.Height * TotalRows() / rowsBefore);
+        LayoutKeys();
+        Remember();
     }
 
     static INPUT Input(ushort vk, ushort scan, uint flags) {
@@ -266,9 +338,17 @@ internal sealed class NumPadForm : Form {
         cfg.Save();
     }
 
-    public void UiSetPredict(bool on) { cfg.Predict = on; cfg.Save(); }
+    public void UiSetPredict(bool on) {
+        int rows = TotalRows();
+        cfg.Predict = on;
+        Regrow(rows);
+        word = ""; prev = null;
+        if (Bar()) Predictor.Preload(cfg.QwertyLang);
+        UpdateBar();
+        cfg.Save();
+    }
     public void UiSetLearn(bool on) { cfg.Learn = on; cfg.Save(); }
-    public void UiForget() { }
+    public void UiForget() { Predictor.Forget(); UpdateBar(); }
     public void UiSetShowCustom(bool on) { cfg.ShowCustom = on; cfg.Save(); }
     public void UiCustomChanged() { }
 
@@ -278,5 +358,5 @@ internal sealed class NumPadForm : Form {
         if (e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; Hide(); cfg.Save(); }
     }
 
-    protected override void OnFormClosed(FormClosedEventArgs e) { cfg.Save(); base.OnFormClosed(e); }
+    protected override void OnFormClosed(FormClosedEventArgs e) { cfg.Save(); Predictor.Save(); base.OnFormClosed(e); }
 }
