@@ -21,6 +21,8 @@ internal sealed class NumPadForm : Form {
     KeyboardDef kb;
     readonly List<NoFocusButton> keys = new List<NoFocusButton>();
     readonly List<NoFocusButton> bar = new List<NoFocusButton>();   // the prediction bar
+    readonly List<NoFocusButton> custom = new List<NoFocusButton>();   // the active custom buttons
+    int shownRows;   // the rows that the window's height holds now
     string word = "", prev;   // the word being typed, and the one before it, as this keyboard typed them
     readonly ToolTip tips = new ToolTip();
     readonly int dpi;
@@ -50,6 +52,7 @@ internal sealed class NumPadForm : Form {
         System.Windows.Forms.Timer save = new System.Windows.Forms.Timer { Interval = 60000 };
         save.Tick += delegate { Predictor.Save(); };
         save.Start();
+        BuildCustom();
         ShowKeyboard(cfg.Layout);
     }
 
@@ -73,7 +76,7 @@ internal sealed class NumPadForm : Form {
         foreach (KeyDef[] row in kb.Rows) { float w = 0; foreach (KeyDef k in row) w += k.Width; max = Math.Max(max, w); }
         return max;
     }
-    int ExtraRows() { return 0; }
+    int ExtraRows() { return cfg.ShowCustom && cfg.Custom.Exists(c => c.Active) ? 1 : 0; }
     bool Bar() { return kb.Id == "qwerty" && cfg.Predict; }
     int TotalRows() { return kb.Rows.Length + ExtraRows() + (Bar() ? 1 : 0); }
 
@@ -111,7 +114,7 @@ internal sealed class NumPadForm : Form {
             Location = new Point(s.Left, s.Top);
         }
         restoring = false;
-        Remember();
+        KeepOnScreen();
     }
 
     Size SizeAt(int pct) {
@@ -133,8 +136,11 @@ internal sealed class NumPadForm : Form {
     // The grid fills the window; the captions grow with the keys.
     void LayoutKeys() {
         if (kb == null || ClientSize.Height <= 0) return;
+        shownRows = TotalRows();
         float rowH = ClientSize.Height / (float)TotalRows(), unit = ClientSize.Width / Units();
         Font = App.UiFont(9, rowH / U);
+        for (int j = 0; j < custom.Count; j++)
+            custom[j].Bounds = Rectangle.FromLTRB(ClientSize.Width * j / custom.Count, 0, ClientSize.Width * (j + 1) / custom.Count, (int)rowH);
         float y = rowH * ExtraRows();
         for (int j = 0; j < bar.Count; j++) {
             bar[j].Visible = Bar();
@@ -251,10 +257,31 @@ internal sealed class NumPadForm : Form {
         UpdateBar();
     }
 
+    // The active custom buttons, in their order, as a row above the keys, sent as the keys are.
+    void BuildCustom() {
+        foreach (NoFocusButton b in custom) { Controls.Remove(b); b.Dispose(); }
+        custom.Clear();
+        if (ExtraRows() == 0) return;
+        foreach (CustomButton c in cfg.Custom) {
+            if (!c.Active) continue;
+            KeyDef k = c.IsText() ? new KeyDef { Kind = KeyKind.Text, Text = c.SendText() } : new KeyDef { Kind = KeyKind.Key, Vk = (ushort)c.Vk, Mods = c.Mods };
+            NoFocusButton b = new NoFocusButton { Text = c.Label, Tag = c };
+            b.Click += delegate { Press(k, b); };
+            custom.Add(b); Controls.Add(b);
+        }
+    }
+
     // Shows or hides a row by growing or shrinking the window, so the keys keep their size.
-    void Regrow(int rowsBefore) {
-        ClientSize = new Size(ClientSize.Width, ClientSize.Height * TotalRows() / rowsBefore);
+    void Regrow() {
+        ClientSize = new Size(ClientSize.Width, ClientSize.Height * TotalRows() / shownRows);
         LayoutKeys();
+        KeepOnScreen();
+    }
+
+    // A window that grew past the screen's edge moves back, so that all its keys can be reached.
+    void KeepOnScreen() {
+        Rectangle wa = Screen.FromControl(this).WorkingArea;
+        Location = new Point(Math.Max(wa.Left, Math.Min(Left, wa.Right - Width)), Math.Max(wa.Top, Math.Min(Top, wa.Bottom - Height)));
         Remember();
     }
 
@@ -316,6 +343,7 @@ internal sealed class NumPadForm : Form {
     public void UiSetScale(int pct) {
         State.Scale = pct;
         ClientSize = SizeAt(pct);
+        KeepOnScreen();
         cfg.Save();
     }
 
@@ -334,14 +362,14 @@ internal sealed class NumPadForm : Form {
         cfg = new Settings { Custom = cfg.Custom, TipShown = cfg.TipShown, DefaultsVer = cfg.DefaultsVer };
         Localizer.Lang = cfg.Lang;
         TopMost = cfg.TopMost; Opacity = cfg.Opacity / 100.0;
+        BuildCustom();
         ShowKeyboard(cfg.Layout);
         cfg.Save();
     }
 
     public void UiSetPredict(bool on) {
-        int rows = TotalRows();
         cfg.Predict = on;
-        Regrow(rows);
+        Regrow();
         word = ""; prev = null;
         if (Bar()) Predictor.Preload(cfg.QwertyLang);
         UpdateBar();
@@ -349,8 +377,8 @@ internal sealed class NumPadForm : Form {
     }
     public void UiSetLearn(bool on) { cfg.Learn = on; cfg.Save(); }
     public void UiForget() { Predictor.Forget(); UpdateBar(); }
-    public void UiSetShowCustom(bool on) { cfg.ShowCustom = on; cfg.Save(); }
-    public void UiCustomChanged() { }
+    public void UiSetShowCustom(bool on) { cfg.ShowCustom = on; UiCustomChanged(); cfg.Save(); }
+    public void UiCustomChanged() { BuildCustom(); Regrow(); }
 
     // Closing only hides the keyboard; the program goes on.
     protected override void OnFormClosing(FormClosingEventArgs e) {

@@ -59,15 +59,25 @@ public abstract class ProgramTest : IDisposable {
         typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
     }
 
-    // Answers the next modal window (a message box) with r.
-    protected static void Answer(DialogResult r) {
+    // Answers the modal windows that open next, in turn: a message box with a DialogResult,
+    // a file dialog with a path.
+    protected static void Answer(params object[] answers) {
+        int next = 0;
+        Form last = null;
         var t = new System.Windows.Forms.Timer { Interval = 50 };
         t.Tick += delegate {
             Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-            if (box == null) return;
-            t.Stop(); t.Dispose();
-            box.DialogResult = r;
+            if (box == null || box == last) return;
+            last = box;
+            object a = answers[next++];
+            if (next == answers.Length) { t.Stop(); t.Dispose(); }
+            if (a is DialogResult) { box.DialogResult = (DialogResult)a; return; }
+            All(box).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = (string)a;
+            ((Button)box.AcceptButton).PerformClick();
         };
         t.Start();
+    }
+    static System.Collections.Generic.IEnumerable<Control> All(Control c) {
+        return c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
     }
 }
