@@ -30,6 +30,10 @@ internal sealed class NumPadForm : Form {
     bool restoring;     // while the saved window is being put back, it is not saved again
     SettingsForm settingsForm;
     CustomForm customForm;
+    TrayPanel panel;
+    readonly NotifyIcon trayIcon = new NotifyIcon();
+    readonly RegisteredWaitHandle showWait;
+    bool startHidden, exiting;
 
     public bool OpenSettingsOnStart { get; set; }
     public Settings Config { get { return cfg; } }
@@ -51,9 +55,28 @@ internal sealed class NumPadForm : Form {
         }
         System.Windows.Forms.Timer save = new System.Windows.Forms.Timer { Interval = 60000 };
         save.Tick += delegate { Predictor.Save(); };
-        save.Start();
         BuildCustom();
-        ShowKeyboard(cfg.Layout);
+        ShowKeyboard(Keyboards.Find(layout) != null ? layout : cfg.Layout);
+
+        startHidden = tray;
+        trayIcon.Icon = App.LoadIcon(new Size(16, 16)); trayIcon.Text = "NumPad";
+        trayIcon.ContextMenuStrip = TrayMenu();
+        trayIcon.MouseClick += delegate(object s, MouseEventArgs e) { if (e.Button == MouseButtons.Left) ShowPanel(); };
+        trayIcon.Visible = true;
+        // A second start sets the event; the keyboard then shows, on the UI thread.
+        showWait = ThreadPool.RegisterWaitForSingleObject(show, delegate { BeginInvoke((MethodInvoker)ShowKeyboardWindow); }, null, -1, false);
+        // Once the message loop runs, also when started in the tray: the save timer (Mono runs a timer
+        // started before the loop only once a window activates), and with --settings, the settings window.
+        BeginInvoke((MethodInvoker)delegate {
+            save.Start();
+            if (OpenSettingsOnStart) OpenSettings();
+        });
+    }
+
+    // With --tray, the first Show that Application.Run makes leaves the keyboard hidden.
+    protected override void SetVisibleCore(bool value) {
+        if (startHidden) { startHidden = false; value = false; }
+        base.SetVisibleCore(value);
     }
 
     // Clicks on the keys must leave the focus in the window being typed into.
@@ -383,8 +406,97 @@ internal sealed class NumPadForm : Form {
     // Closing only hides the keyboard; the program goes on.
     protected override void OnFormClosing(FormClosingEventArgs e) {
         base.OnFormClosing(e);
-        if (e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; Hide(); cfg.Save(); }
+        if (e.CloseReason == CloseReason.UserClosing && !exiting) { e.Cancel = true; HideKeyboard(); }
     }
 
-    protected override void OnFormClosed(FormClosedEventArgs e) { cfg.Save(); Predictor.Save(); base.OnFormClosed(e); }
+    protected override void OnFormClosed(FormClosedEventArgs e) {
+        trayIcon.Visible = false;
+        showWait.Unregister(null);
+        cfg.Save(); Predictor.Save();
+        base.OnFormClosed(e);
+    }
+
+    // Closing the main window ends Application.Run, and so the program.
+    internal void ExitApp() { exiting = true; Close(); }
+
+    void ShowKeyboardWindow() { Show(); WindowState = FormWindowState.Normal; }
+
+    // The keyboard goes to the tray; the first time, a tip says where it went.
+    void HideKeyboard() {
+        Hide();
+        if (!cfg.TipShown) {
+            trayIcon.ShowBalloonTip(5000, Localizer.Translate("tipTitle"), Localizer.Translate("tipText"), ToolTipIcon.Info);
+            cfg.TipShown = true;
+        }
+        cfg.Save();
+    }
+
+    internal void ToggleKeyboard() { if (Visible) HideKeyboard(); else ShowKeyboardWindow(); }
+
+    internal void ShowPanel() {
+        if (panel == null || panel.IsDisposed) panel = new TrayPanel(this, DialogScale());
+        panel.Show();
+    }
+
+    // The tray icon's menu, made anew each time it opens, so its texts and checks are current.
+    ContextMenuStrip TrayMenu() {
+        ContextMenuStrip m = new ContextMenuStrip();
+        m.Opening += delegate(object s, System.ComponentModel.CancelEventArgs e) {
+            m.Items.Clear();
+            m.Items.Add(Localizer.Translate(Visible ? "hide" : "show"), null, delegate { ToggleKeyboard(); });
+            m.Items.Add(Localizer.Translate("settings"), null, delegate { OpenSettings(); });
+            m.Items.Add(new ToolStripMenuItem(Localizer.Translate("layoutMenu")) { DropDown = LayoutMenu() });
+            ToolStripMenuItem auto = new ToolStripMenuItem(Localizer.Translate("autostart")) { Checked = App.IsAutoStart() };
+            auto.Click += delegate { App.SetAutoStart(!auto.Checked); };
+            m.Items.Add(auto);
+            m.Items.Add(Localizer.Translate("panel"), null, delegate { ShowPanel(); });
+            ToolStripMenuItem support = new ToolStripMenuItem(Localizer.Translate("support"));
+            foreach (int n in App.DonateAmounts) {
+                int amount = n;
+                support.DropDownItems.Add(string.Format(Localizer.Translate("donateN"), n), null, delegate { App.OpenUrl(App.DonateLink(amount)); });
+            }
+            support.DropDownItems.Add(Localizer.Translate("otherSum"), null, delegate { App.OpenUrl(App.DonateUrl); });
+            m.Items.Add(support);
+            m.Items.Add(Localizer.Translate("exit"), null, delegate { ExitApp(); });
+            e.Cancel = false;
+        };
+        return m;
+    }
+}
+
+// The tray icon's panel: the program, buttons for the keyboard and the settings, and support.
+sealed class TrayPanel : Form {
+    readonly float S;
+    int P(int v) { return (int)Math.Round(v * S); }
+
+    public TrayPanel(NumPadForm owner, float scale) {
+        S = scale <= 0 ? 1f : scale;
+        Text = "NumPad"; Icon = App.LoadIcon(new Size(32, 32));
+        FormBorderStyle = FormBorderStyle.FixedToolWindow; TopMost = true; ShowInTaskbar = false;
+        StartPosition = FormStartPosition.Manual; AutoScaleMode = AutoScaleMode.None;
+        Font = App.UiFont(9, S);
+        Add(new PictureBox { Image = App.LoadIconImage(P(48)), SizeMode = PictureBoxSizeMode.Zoom }, 14, 14, 48, 48);
+        Add(new Label { Text = "NumPad " + App.Version, Font = App.UiFont(12, S, FontStyle.Bold), AutoSize = true }, 72, 26, 0, 0);
+        Button toggle = Add(new Button { Text = Localizer.Translate(owner.Visible ? "hide" : "show") }, 14, 72, 112, 28);
+        toggle.Click += delegate { owner.ToggleKeyboard(); toggle.Text = Localizer.Translate(owner.Visible ? "hide" : "show"); };
+        Add(new Button { Text = Localizer.Translate("settings") }, 134, 72, 112, 28).Click += delegate { owner.OpenSettings(); };
+        Add(new Label { Text = Localizer.Translate("freeText") }, 14, 110, 232, 32);
+        for (int i = 0; i < App.DonateAmounts.Length; i++) {
+            int amount = App.DonateAmounts[i];
+            Add(new Button { Text = string.Format(Localizer.Translate("donateN"), amount) }, 14 + i % 2 * 120, 144 + i / 2 * 32, 112, 28)
+                .Click += delegate { App.OpenUrl(App.DonateLink(amount)); };
+        }
+        int y = 144 + (App.DonateAmounts.Length + 1) / 2 * 32;
+        Add(new LinkLabel { Text = Localizer.Translate("otherLink") }, 14, y + 4, 232, 20).LinkClicked += delegate { App.OpenUrl(App.DonateUrl); };
+        Add(new Button { Text = Localizer.Translate("exitApp") }, 14, y + 32, 232, 28).Click += delegate { Close(); owner.ExitApp(); };
+        ClientSize = new Size(P(260), P(y + 74));
+        Rectangle wa = Screen.PrimaryScreen.WorkingArea;
+        Location = new Point(wa.Right - Width, wa.Bottom - Height);
+    }
+
+    T Add<T>(T c, int x, int y, int w, int h) where T : Control {
+        c.Bounds = new Rectangle(P(x), P(y), P(w), P(h));
+        Controls.Add(c);
+        return c;
+    }
 }

@@ -22,13 +22,19 @@ public abstract class ProgramTest : IDisposable {
     }
 
     public void Dispose() {
+        // The keyboards end as the program does, their tray icons and the show event's wait with them.
+        foreach (NumPadForm f in started) if (!f.IsDisposed) f.ExitApp();
         foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Dispose();
         try { Directory.Delete(Home, true); } catch {}
     }
 
+    static readonly System.Collections.Generic.List<NumPadForm> started = new System.Collections.Generic.List<NumPadForm>();
+
     // The keyboard window as Program.Main makes it.
-    internal static NumPadForm Start(bool tray = false, string layout = null) {
-        return new NumPadForm(tray, new EventWaitHandle(false, EventResetMode.AutoReset), Settings.Load(), layout);
+    internal static NumPadForm Start(bool tray = false, string layout = null, EventWaitHandle show = null) {
+        NumPadForm f = new NumPadForm(tray, show ?? new EventWaitHandle(false, EventResetMode.AutoReset), Settings.Load(), layout);
+        started.Add(f);
+        return f;
     }
 
     // The key events sent since the last call.
