@@ -65,7 +65,7 @@ internal static class Keyboards {
             case "media": return Make(id,
                 Row(Media(VK.MEDIA_PREV, "k.prev"), Media(VK.MEDIA_PLAY_PAUSE, "k.play"), Media(VK.MEDIA_NEXT, "k.next"), Media(VK.MEDIA_STOP, "k.stop")),
                 Row(Media(VK.VOLUME_DOWN, "k.voldown"), Media(VK.VOLUME_MUTE, "k.mute"), Media(VK.VOLUME_UP, "k.volup"),
-                    Special("settings", 0.5f), Special("layout", 0.5f)));
+                    Special("settings"), Special("layout")));
             case "symbols": return Make(id,
                 Row(Symbols("€£¥¢©®™")), Row(Symbols("°±×÷≈≠≤")), Row(Symbols("≥§№«»„“")), Row(Symbols("”–—…•"), Special("settings"), Special("layout")));
         }
@@ -88,7 +88,7 @@ internal static class Keyboards {
     }
 
     static KeyDef K(ushort vk, float width = 1) { return new KeyDef { Kind = KeyKind.Key, Vk = vk, Width = width }; }
-    static KeyDef Media(ushort vk, string caption) { return new KeyDef { Kind = KeyKind.Key, Vk = vk, Caption = caption }; }
+    static KeyDef Media(ushort vk, string caption) { return new KeyDef { Kind = KeyKind.Key, Vk = vk, Caption = caption, Width = 2 }; }
     static KeyDef Mod(ushort vk, float width) { return new KeyDef { Kind = KeyKind.Mod, Vk = vk, Width = width }; }
     static KeyDef Special(string what, float width = 1) { return new KeyDef { Kind = KeyKind.Special, Text = what, Width = width }; }
     static KeyDef C(ushort vk, float width = 1) { return new KeyDef { Kind = KeyKind.Char, Vk = vk, Width = width }; }
