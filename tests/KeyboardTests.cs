@@ -100,10 +100,10 @@ public class KeyboardTests : ProgramTest {
         w.Controls.OfType<CheckBox>().First().Checked = false;
         Assert.False(f.TopMost);
         ComboBox[] boxes = w.Controls.OfType<ComboBox>().ToArray();
+        boxes[1].SelectedIndex = 0;
+        Assert.Equal("Интервал", Key(f, k => k.Vk == VK.SPACE).Text);
         boxes[0].SelectedIndex = 1;
         Assert.Equal("numpad", f.LayoutId);
-        boxes[1].SelectedIndex = 0;
-        Assert.Equal("bg", Localizer.Lang);
 
         Settings s = Settings.Load();
         Assert.Equal(new object[] { "numpad", 70, false, "bg" }, new object[] { s.Layout, s.Opacity, s.TopMost, s.Lang });
