@@ -108,8 +108,6 @@ internal sealed class NumPadForm : Form {
         keys.Clear();
         kb = Keyboards.Find(id);
         cfg.Layout = id;
-        word = ""; prev = null;
-        if (Bar()) Predictor.Preload(cfg.QwertyLang);
         foreach (KeyDef[] row in kb.Rows)
             foreach (KeyDef k in row) {
                 NoFocusButton b = new NoFocusButton { Tag = k };
@@ -119,7 +117,7 @@ internal sealed class NumPadForm : Form {
         RestoreWindow();
         LayoutKeys();
         RefreshKeys();
-        UpdateBar();
+        StartWords();
     }
 
     // Each keyboard comes back where and as large as it was left, its keys as large at another DPI.
@@ -211,8 +209,7 @@ internal sealed class NumPadForm : Form {
             case KeyKind.Caps: SendKey(VK.CAPITAL, 0); break;
             case KeyKind.Lang:
                 cfg.QwertyLang = cfg.QwertyLang == "en" ? "bg" : "en"; cfg.Save();
-                if (Bar()) Predictor.Preload(cfg.QwertyLang);
-                Follow(0, null);
+                StartWords();
                 break;
             case KeyKind.Special:
                 if (k.Text == "settings") OpenSettings(); else LayoutMenu().Show(b, new Point(0, b.Height));
@@ -253,6 +250,13 @@ internal sealed class NumPadForm : Form {
         else if (vk == VK.BACK && word.Length > 0) word = word.Substring(0, word.Length - 1);
         else if (vk == VK.SPACE || vk == VK.RETURN || char.IsPunctuation(c)) EndWord(word);
         else { word = ""; prev = null; }
+        UpdateBar();
+    }
+
+    // A new keyboard, language or prediction setting starts with no word, its dictionary loading.
+    void StartWords() {
+        word = ""; prev = null;
+        if (Bar()) Predictor.Preload(cfg.QwertyLang);
         UpdateBar();
     }
 
@@ -393,9 +397,7 @@ internal sealed class NumPadForm : Form {
     public void UiSetPredict(bool on) {
         cfg.Predict = on;
         Regrow();
-        word = ""; prev = null;
-        if (Bar()) Predictor.Preload(cfg.QwertyLang);
-        UpdateBar();
+        StartWords();
         cfg.Save();
     }
     public void UiSetLearn(bool on) { cfg.Learn = on; cfg.Save(); }
