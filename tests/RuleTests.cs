@@ -57,7 +57,7 @@ public class RuleTests : ProgramTest {
         Assert.Equal(new List<string> { "the", "that", "this" }, Predictor.Suggest("en", "th", null, 3));
         for (int i = 0; i < 5; i++) Predictor.Learn("en", null, "they");
         Assert.Equal("they", Predictor.Suggest("en", "th", null, 3)[0]);
-        Assert.Equal("код", Predictor.Suggest("bg", "ко", null, 1)[0]);
+        Assert.Equal("което", Predictor.Suggest("bg", "ко", null, 1)[0]);
 
         // A word the list lacks is offered from its third use.
         Predictor.Learn("en", null, "zorbly");
