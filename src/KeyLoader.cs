@@ -184,7 +184,7 @@ internal static class Predictor {
             Dict d = Get(lang);
             List<string> r = new List<string>();
             string p = (prefix ?? "").Replace('\u2019', '\'').ToLowerInvariant();
-            string pv = (string.IsNullOrEmpty(prev) ? null : prev.ToLowerInvariant());
+            string pv = (string.IsNullOrEmpty(prev) ? null : prev.Replace('\u2019', '\'').ToLowerInvariant());
             Dictionary<string, int> next = null;
             if (pv != null) d.Next.TryGetValue(pv, out next);
 

@@ -62,7 +62,7 @@ static class KeyNames
             case 109: return "Num -";
             case 110: return "Num .";
             case 111: return "Num /";
-            case 108: return "Num Enter";
+            case 108: return "Num Separator";
         }
         // The virtual-key codes for digits and A–Z equal their ASCII characters, so 65 gives "A".
         if ((vk >= 48 && vk <= 57) || (vk >= 65 && vk <= 90)) return ((char)vk).ToString();

@@ -38,8 +38,8 @@ sealed class SettingsForm : Form
         // here does not push them back to the owner. It is cleared only at the end of Build.
         loading = true;
         // Build runs again after a language change or a reset, so the previous controls are
-        // removed first.
-        Controls.Clear();
+        // disposed first; disposing a control also removes it.
+        while (Controls.Count > 0) Controls[0].Dispose();
         Text = Localizer.Translate("setTitle");
         int y = 14;
         Settings cfg = owner.Config;
