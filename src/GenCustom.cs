@@ -115,7 +115,7 @@ internal class CustomForm : Form {
             for (int i = start[c]; i < start[c + 1]; i++) {
                 int vk = KeyNames.PickList[i][0], mods = KeyNames.PickList[i][1];
                 var it = new ToolStripMenuItem(KeyNames.Combo(vk, mods));
-                it.Checked = (r.Key.Vk == vk && r.Key.Mods_ == mods);
+                it.Checked = (r.Key.Vk == vk && r.Key.Mods == mods);
                 it.Click += delegate { r.Key.SetKey(vk, mods); };
                 top.DropDownItems.Add(it);
             }
@@ -150,8 +150,8 @@ internal class CustomForm : Form {
         r.Type.SelectedIndex = b.IsText() ? 0 : 1;
         // The key fields are reset first, so a text button leaves no previous key behind in the
         // capture box.
-        r.Key.Vk = 0; r.Key.Mods_ = 0; r.Key.Text = "";
-        if (!b.IsText() && b.Vk > 0) { r.Key.Vk = b.Vk; r.Key.Mods_ = b.Mods; r.Key.Text = KeyNames.Combo(b.Vk, b.Mods); }
+        r.Key.Vk = 0; r.Key.Mods = 0; r.Key.Text = "";
+        if (!b.IsText() && b.Vk > 0) { r.Key.Vk = b.Vk; r.Key.Mods = b.Mods; r.Key.Text = KeyNames.Combo(b.Vk, b.Mods); }
         r.Text.Text = b.IsText() ? (b.Text ?? "") : "";
         r.Active.Checked = b.Active;
         loading = false;
@@ -163,7 +163,7 @@ internal class CustomForm : Form {
         b.Label = r.Label.Text.Trim();
         b.Type = r.Type.SelectedIndex == 0 ? "text" : "key";
         if (b.IsText()) b.Text = r.Text.Text;
-        else { b.Vk = r.Key.Vk; b.Mods = r.Key.Mods_; }
+        else { b.Vk = r.Key.Vk; b.Mods = r.Key.Mods; }
         // A row that lacks a label or action is never stored as active, even if the box was
         // ticked.
         b.Active = r.Active.Checked && b.Complete();

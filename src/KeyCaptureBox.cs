@@ -7,7 +7,7 @@ using System.Windows.Forms;
 class KeyCaptureBox : TextBox
 {
     public int Vk;
-    public int Mods_;
+    public int Mods;
     public event EventHandler KeyChanged;
     private string cue = "";
     [DllImport("user32.dll", CharSet = CharSet.Unicode)]
@@ -32,7 +32,7 @@ class KeyCaptureBox : TextBox
 
     public void SetKey(int vk, int mods)
     {
-        Vk = vk; Mods_ = mods;
+        Vk = vk; Mods = mods;
         Text = KeyNames.Combo(vk, mods);
         if (KeyChanged != null) KeyChanged(this, EventArgs.Empty);
     }

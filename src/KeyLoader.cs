@@ -50,17 +50,17 @@ internal static class KeyLayouts {
         if (shift) { st[0x10] = 0x80; st[0xA0] = 0x80; }
         if (caps) st[0x14] = 0x01;
         StringBuilder sb = new StringBuilder(8);
-        // Map type 0 turns the US virtual key into a scan code, so vkEn holds a scan code despite
-        // its name; zero means the US layout has no such key.
-        uint vkEn = MapVirtualKeyEx(usVk, 0, En);
-        if (vkEn == 0) return null;
-        // Map type 1 turns that scan code back into a virtual key in the target layout, so scan
-        // holds a virtual key. ToUnicodeEx then takes the key first and the scan code second.
-        uint scan = MapVirtualKeyEx(vkEn, 1, hkl);
+        // Map type 0 turns the US virtual key into a scan code; zero means the US layout has no
+        // such key.
+        uint scan = MapVirtualKeyEx(usVk, 0, En);
         if (scan == 0) return null;
+        // Map type 1 turns that scan code back into a virtual key in the target layout.
+        // ToUnicodeEx then takes the key first and the scan code second.
+        uint vk = MapVirtualKeyEx(scan, 1, hkl);
+        if (vk == 0) return null;
         // Flag 4 asks ToUnicodeEx not to change the keyboard state, so probing a key does not
         // leave a dead key pending for the user's next real keystroke.
-        int n = ToUnicodeEx(scan, vkEn, st, sb, 8, 0x4, hkl);
+        int n = ToUnicodeEx(vk, scan, st, sb, 8, 0x4, hkl);
         // A negative count means a dead key. Its own character is in the buffer, so it is kept as
         // a one-character result.
         if (n < 0) n = 1;
@@ -221,31 +221,31 @@ internal static class Predictor {
 
                 // Typo corrections, only when the typed word itself is unknown. With known
                 // completions present, one correction is added below them.
-                int uselfTyped;
-                d.User.TryGetValue(p, out uselfTyped);
-                if (p.Length >= 3 && !Usable(d, p, uselfTyped)) {
+                int typedUses;
+                d.User.TryGetValue(p, out typedUses);
+                if (p.Length >= 3 && !Usable(d, p, typedUses)) {
                     bool anyKnown = pool.Count > 0;
                     double minKnown = 0;
                     foreach (double v in pool.Values) minKnown = Math.Min(minKnown, v);
                     // With known completions present, a 3-letter prefix gets no correction;
                     // otherwise one correction is asked for, or n when nothing matched.
-                    List<KeyValuePair<string, int>> fixes0 = (anyKnown && p.Length < 4) ? new List<KeyValuePair<string, int>>() : Corrections(d, p, anyKnown ? 1 : n);
-                    if (anyKnown && fixes0.Count > 0) {
+                    List<KeyValuePair<string, int>> fixes = (anyKnown && p.Length < 4) ? new List<KeyValuePair<string, int>>() : Corrections(d, p, anyKnown ? 1 : n);
+                    if (anyKnown && fixes.Count > 0) {
                         // keep only the best known completions, leaving room for the correction
-                        List<KeyValuePair<string, double>> bySpeed = new List<KeyValuePair<string, double>>(pool);
-                        bySpeed.Sort(delegate(KeyValuePair<string, double> a, KeyValuePair<string, double> b) { return b.Value.CompareTo(a.Value); });
+                        List<KeyValuePair<string, double>> byScore = new List<KeyValuePair<string, double>>(pool);
+                        byScore.Sort(delegate(KeyValuePair<string, double> a, KeyValuePair<string, double> b) { return b.Value.CompareTo(a.Value); });
                         // Keeps the n-1 best completions so the single correction still fits in
                         // the n returned.
-                        for (int i = n - 1; i < bySpeed.Count; i++) pool.Remove(bySpeed[i].Key);
+                        for (int i = n - 1; i < byScore.Count; i++) pool.Remove(byScore[i].Key);
                     }
-                    for (int i = 0; i < fixes0.Count; i++) {
-                        if (pool.ContainsKey(fixes0[i].Key)) continue;
+                    for (int i = 0; i < fixes.Count; i++) {
+                        if (pool.ContainsKey(fixes[i].Key)) continue;
                         int rk;
-                        if (!d.Rank.TryGetValue(fixes0[i].Key, out rk)) rk = -1;
+                        if (!d.Rank.TryGetValue(fixes[i].Key, out rk)) rk = -1;
                         // Scores are never negative, so minKnown - 1 sorts the correction after
                         // every kept completion. Alone, a distance-2 correction keeps 5% of its
                         // score.
-                        pool[fixes0[i].Key] = anyKnown ? minKnown - 1 : Score(d, fixes0[i].Key, rk, next) * (fixes0[i].Value <= 1 ? 1.0 : 0.05);
+                        pool[fixes[i].Key] = anyKnown ? minKnown - 1 : Score(d, fixes[i].Key, rk, next) * (fixes[i].Value <= 1 ? 1.0 : 0.05);
                     }
                 }
             }
@@ -389,13 +389,13 @@ internal static class Predictor {
         foreach (KeyValuePair<string, int> kv in d.User) if (kv.Value <= 1) drop.Add(kv.Key);
         foreach (string k in drop) d.User.Remove(k);
         if (d.Next.Count >= MaxNext) {
-            List<string> drop2 = new List<string>();
+            List<string> dropNext = new List<string>();
             foreach (KeyValuePair<string, Dictionary<string, int>> kv in d.Next) {
                 int sum = 0;
                 foreach (int v in kv.Value.Values) sum += v;
-                if (sum <= 1) drop2.Add(kv.Key);
+                if (sum <= 1) dropNext.Add(kv.Key);
             }
-            foreach (string k in drop2) d.Next.Remove(k);
+            foreach (string k in dropNext) d.Next.Remove(k);
         }
     }
 

@@ -406,7 +406,7 @@ public class Settings {
         // Out-of-range values go to 100, not to the nearest limit. For example, 30 becomes 100.
         if (s.Opacity < 50 || s.Opacity > 100) s.Opacity = 100;
         // A layout id that Keyboards no longer knows falls back to the standard keyboard.
-        if (Layouts_Find(s.Layout) == null) s.Layout = "qwerty";
+        if (FindLayout(s.Layout) == null) s.Layout = "qwerty";
         // This runs last, so every loaded button passes through Normalized() before use.
         s.NormalizeCustom();
         return s;
@@ -415,17 +415,17 @@ public class Settings {
     // Exactly CustomCount buttons, whatever the file holds. Fewer get padded,
     // more get dropped.
     public void NormalizeCustom() {
-        List<CustomButton> out2 = new List<CustomButton>();
+        List<CustomButton> buttons = new List<CustomButton>();
         for (int i = 0; i < App.CustomCount; i++) {
             // Null entries and missing slots both become fresh, inactive buttons.
             CustomButton b = (Custom != null && i < Custom.Count) ? Custom[i] : null;
-            out2.Add(b == null ? new CustomButton() : b.Normalized());
+            buttons.Add(b == null ? new CustomButton() : b.Normalized());
         }
-        Custom = out2;
+        Custom = buttons;
     }
 
     // Used to check that the saved layout id still exists - see Load().
-    static object Layouts_Find(string id) {
+    static object FindLayout(string id) {
         return Keyboards.Find(id);
     }
 
