@@ -44,7 +44,7 @@ internal class CustomForm : Form {
         AddLabel(Localizer.Translate("cLabel"), XLabel, y, true); AddLabel(Localizer.Translate("cType"), XType, y, true); AddLabel(Localizer.Translate("cAction"), XVal, y, true); y += 20;
 
         // Row i edits Cfg.Custom[i], so the configuration must hold at least eight entries.
-        for (int i = 0; i < 8; i++) { rows.Add(BuildRow(i, y)); y += RowPitch; }
+        for (int i = 0; i < App.CustomCount; i++) { rows.Add(BuildRow(i, y)); y += RowPitch; }
 
         var hint = new Label { Text = Localizer.Translate("cHint"), ForeColor = SystemColors.GrayText, AutoSize = false, UseMnemonic = false,
             Bounds = new Rectangle(M, y, 800, 36) };
@@ -79,7 +79,7 @@ internal class CustomForm : Form {
         var num = AddLabel((i + 1) + ".", XNum, y + 4, false); num.Font = App.UiFont(9, S, FontStyle.Bold);
         r.Active = new CheckBox { Text = Localizer.Translate("cActive"), AutoSize = true, Location = new Point(XAct, y + 3) };
         Controls.Add(r.Active);
-        r.Label = new TextBox { MaxLength = 15, Bounds = new Rectangle(XLabel, y, 130, WPick) }; Controls.Add(r.Label);
+        r.Label = new TextBox { MaxLength = App.CustomLabelMax, Bounds = new Rectangle(XLabel, y, 130, WPick) }; Controls.Add(r.Label);
         r.Type = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(XType, y, 84, WPick) };
         r.Type.Items.Add(Localizer.Translate("cText")); r.Type.Items.Add(Localizer.Translate("cKey")); r.Type.SelectedIndex = 0; Controls.Add(r.Type);
         r.Key = new KeyCaptureBox { Bounds = new Rectangle(XVal, y, 254, WPick), Cue = Localizer.Translate("cPress") }; Controls.Add(r.Key);
@@ -218,7 +218,7 @@ internal class CustomForm : Form {
             if (dlg.ShowDialog(this) != DialogResult.OK) return;
             try {
                 var f = new ButtonsFile();
-                f.App = "NumPad"; f.Version = "2.4.1"; f.Custom = new List<CustomButton>();
+                f.App = "NumPad"; f.Version = App.Version; f.Custom = new List<CustomButton>();
                 foreach (CustomButton b in Cfg.Custom) f.Custom.Add(b.Normalized());
                 // UTF-8 without a byte-order mark.
                 File.WriteAllText(dlg.FileName, new JavaScriptSerializer().Serialize(f), new System.Text.UTF8Encoding(false));

@@ -38,7 +38,7 @@ internal static class KeyLayouts {
     /// <summary>
     /// The low bit of GetKeyState is the toggle state of caps lock.
     /// </summary>
-    public static bool CapsOn { get { return (GetKeyState(0x14) & 1) != 0; } }
+    public static bool CapsOn { get { return (GetKeyState(VK.CAPITAL) & 1) != 0; } }
 
     // The character a key produces in a given layout, modifier and caps state. Null when
     // it produces none or only a control character.
@@ -47,8 +47,8 @@ internal static class KeyLayouts {
         byte[] st = new byte[256];
         // Shift is marked pressed on both the generic and left shift keys (high bit); caps lock is
         // marked toggled (low bit).
-        if (shift) { st[0x10] = 0x80; st[0xA0] = 0x80; }
-        if (caps) st[0x14] = 0x01;
+        if (shift) { st[0x10] = 0x80; st[VK.LSHIFT] = 0x80; }
+        if (caps) st[VK.CAPITAL] = 0x01;
         StringBuilder sb = new StringBuilder(8);
         // Map type 0 turns the US virtual key into a scan code; zero means the US layout has no
         // such key.

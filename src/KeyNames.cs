@@ -19,10 +19,10 @@ static class KeyNames
         StringBuilder sb = new StringBuilder();
         // Prefixes always come out in the order Ctrl, Shift, Alt, Win, whatever the bit order. For
         // example, Combo(67, 3) gives "Ctrl+Shift+C".
-        if ((mods & 2) != 0) sb.Append("Ctrl+");
-        if ((mods & 1) != 0) sb.Append("Shift+");
-        if ((mods & 4) != 0) sb.Append("Alt+");
-        if ((mods & 8) != 0) sb.Append("Win+");
+        if ((mods & Mods.Ctrl) != 0) sb.Append("Ctrl+");
+        if ((mods & Mods.Shift) != 0) sb.Append("Shift+");
+        if ((mods & Mods.Alt) != 0) sb.Append("Alt+");
+        if ((mods & Mods.Win) != 0) sb.Append("Win+");
         sb.Append(Key(vk));
         return sb.ToString();
     }

@@ -320,8 +320,7 @@ public class CustomButton {
     public CustomButton Normalized() {
         CustomButton b = new CustomButton();
         b.Label = (Label ?? "").Trim();
-        // This 15 equals App.CustomLabelMax.
-        if (b.Label.Length > 15) b.Label = b.Label.Substring(0, 15);
+        if (b.Label.Length > App.CustomLabelMax) b.Label = b.Label.Substring(0, App.CustomLabelMax);
         // Type "key" survives with any positive Vk. Vk = 300 keeps "key" but is cleared to 0 on
         // the next line, so the button becomes incomplete and inactive.
         b.Type = (Type == "key" && Vk > 0) ? "key" : "text";
